@@ -1,0 +1,7 @@
+namespace Calravex.BranchAuth.EntityFrameworkCore;
+
+public interface IBranchTenantDbContext
+{
+    int TenantCompanyId { get; }
+    int TenantBranchId { get; }
+}
